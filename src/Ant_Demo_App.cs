@@ -4,6 +4,12 @@ using ZedGraph;
 
 namespace Ant_HR_App
 {
+    public partial class MainForm : Form
+    {
+        // Stamp of the running session, set by ANTObject; the session's data files are named by it.
+        public static DateTime dateForName;
+    }
+
     public class DebugDB : EventArgs
     {
         public String dbg;

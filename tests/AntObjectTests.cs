@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+namespace Ant_HR_App.Tests
+{
+    public class AntObjectTests
+    {
+        [Fact]
+        public void HeartStrapPacketsGiveIntervalsAcrossAWrapAndASkippedBeat()
+        {
+            TestSupport.Replay(
+                "# beat times 63000 ms, then 0 after the 16-bit wrap, a repeat, a skipped count, 3000 ms",
+                "300 0 4E 04 FF 00 00 00 FC 01 4B",
+                "50 0 4E 04 FF 00 00 00 00 02 4C",
+                "50 0 4E 04 FF 00 00 00 00 02 4C",
+                "50 0 4E 04 FF 00 00 00 08 04 4D",
+                "50 0 4E 04 FF 00 00 00 0C 05 4E");
+            var intervals = new List<RR_Interval_Detected>();
+            var missed = new List<Missed_RR_Interval>();
+            ANTObject ant = new ANTObject(true, false, 1, 0);
+            ant.RR_Interval_Detected_Event += (s, e) => { lock (intervals) intervals.Add(e); };
+            ant.Missed_RR_Interval_Event += (s, e) => missed.Add(e);
+
+            Assert.True(TestSupport.Until(() => { lock (intervals) return intervals.Count == 3; }));
+            ant.Stop();
+
+            Assert.Equal(new[] { 0.0, 1.0, 4.0 }, intervals.ConvertAll(e => e.time));
+            Assert.Equal(new[] { 63000.0, 1000.0, 1000.0 }, intervals.ConvertAll(e => e.RR_interval));
+            Assert.Equal(78, intervals[2].HR);
+            Assert.Single(missed);
+            Assert.Equal(new[] { 1, 2, 4 }, new[] { missed[0].total_missed, missed[0].old_seq_num, missed[0].new_seq_num });
+            Assert.Equal(new[] { "t,rr", "0, 63000", "1, 1000", "4, 1000" }, File.ReadAllLines(TestSupport.DataFile("_RR.txt")));
+        }
+
+        [Fact]
+        public void WithoutAReceiverTheLogSaysNoDevice()
+        {
+            Environment.SetEnvironmentVariable("ANT_REPLAY", null);
+            ANTObject ant = new ANTObject(true, false, 1, 0);
+            ant.Stop();
+            Assert.Contains("Could not connect to any devices", ant.Log);
+        }
+    }
+}
