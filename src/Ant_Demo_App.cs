@@ -1,13 +1,210 @@
 using System;
+using System.Drawing;
+using System.Globalization;
+using System.Linq;
 using System.Windows.Forms;
 using ZedGraph;
 
 namespace Ant_HR_App
 {
+    /// <summary>
+    /// The main window: records a session from the receiver, shows its readings and stress index,
+    /// and stores them through DataBaseObject. Events of the receiver's thread are handed to the UI
+    /// thread before they touch a control, a graph or the database.
+    /// </summary>
     public partial class MainForm : Form
     {
         // Stamp of the running session, set by ANTObject; the session's data files are named by it.
         public static DateTime dateForName;
+
+        const string StampFormat = "yyyy-MM-dd HH:mm:ss";
+
+        private DataBaseObject db;
+        private ANTObject ant;
+        private StressObject stress;
+        private DateTime firstBeatTime;
+        private double lastBeatTime;
+        private string log = "";
+        private LineItem rrCurve, stepsCurve, rrAvgCurve, hrvAvgCurve, stressCurve;
+
+        public MainForm()
+        {
+            InitializeComponent();
+            SetTitles(zedGraphRecording.GraphPane, "Recording", "RR interval [ms]", "Steps");
+            SetTitles(zedGraphStress.GraphPane, "Stress", "RR and HRV average [ms]", "Stress index");
+            rrCurve = zedGraphRecording.GraphPane.AddCurve("RR interval [ms]", new PointPairList(), Color.Red, SymbolType.None);
+            stepsCurve = zedGraphRecording.GraphPane.AddCurve("Steps", new PointPairList(), Color.Blue, SymbolType.Circle);
+            stepsCurve.IsY2Axis = true;
+            zedGraphRecording.GraphPane.Y2Axis.IsVisible = true;
+            rrAvgCurve = zedGraphStress.GraphPane.AddCurve("RR average", new PointPairList(), Color.Red, SymbolType.None);
+            hrvAvgCurve = zedGraphStress.GraphPane.AddCurve("HRV average", new PointPairList(), Color.Green, SymbolType.None);
+            stressCurve = zedGraphStress.GraphPane.AddCurve("Stress index", new PointPairList(), Color.Black, SymbolType.None);
+            stressCurve.IsY2Axis = true;
+            zedGraphStress.GraphPane.Y2Axis.IsVisible = true;
+
+            db = new DataBaseObject();
+            db.DebugDB_Event += (s, e) => log += e.dbg;
+            db.UserPassReturn_Event += (s, e) =>
+            {
+                textBoxUser.Text = e.user;
+                textBoxPassword.Text = e.pass;
+                textBoxHRNumber.Text = e.HRdeviceID.ToString();
+            };
+            // The constructor read the settings before anyone listened.
+            db.load_connection_settings();
+        }
+
+        private static void SetTitles(GraphPane pane, string title, string y, string y2)
+        {
+            pane.Title.Text = title;
+            pane.XAxis.Title.Text = "Time [s]";
+            pane.YAxis.Title.Text = y;
+            pane.Y2Axis.Title.Text = y2;
+        }
+
+        private static string Stamp(DateTime time)
+        {
+            return time.ToString(StampFormat);
+        }
+
+        // Runs the handler on the UI thread, for the running recording only.
+        private void OnUi<T>(object sender, T e, Action<T> handler)
+        {
+            BeginInvoke(new Action(() => { if (sender == ant) handler(e); }));
+        }
+
+        private static void Redraw(ZedGraphControl graph)
+        {
+            graph.AxisChange();
+            graph.Invalidate();
+        }
+
+        private void buttonStart_Click(object sender, EventArgs e)
+        {
+            ushort hrNumber = 0, fpNumber = 0;
+            if ((checkBoxHR.Checked && !ushort.TryParse(textBoxHRNumber.Text, out hrNumber)) ||
+                (checkBoxFP.Checked && !ushort.TryParse(textBoxFPNumber.Text, out fpNumber)))
+            {
+                log += "\r\nA device number must be a number from 0 to 65535.";
+                return;
+            }
+            foreach (LineItem curve in new[] { rrCurve, stepsCurve, rrAvgCurve, hrvAvgCurve, stressCurve }) curve.Clear();
+
+            ant = new ANTObject(checkBoxHR.Checked, checkBoxFP.Checked, hrNumber, fpNumber);
+            ant.First_RR_Interval_Detected_Event += (s, a) => OnUi(s, a, b => firstBeatTime = b.PC_time);
+            ant.RR_Interval_Detected_Event += (s, a) => OnUi(s, a, RRIntervalDetected);
+            ant.Missed_RR_Interval_Event += (s, a) => OnUi(s, a, b => labelMissed.Text = "Missed: " + b.total_missed);
+            ant.Debug_Event += (s, a) => OnUi(s, a, b => log += b.dbg);
+            ant.Steps_Detected_Event += (s, a) => OnUi(s, a, b => labelSteps.Text = "Steps: " + b.totalSteps);
+            ant.Steps_Agregated_Event += (s, a) => OnUi(s, a, StepsAgregated);
+            ant.Cadence_Detected_Event += (s, a) => OnUi(s, a, CadenceDetected);
+            ant.setTimerInterval(10000);
+            ant.startTimer();
+
+            stress = new StressObject();
+            stress.RR_HRV_avg_CalculatedEvent += (s, a) =>
+            {
+                rrAvgCurve.AddPoint(lastBeatTime, a.rr_avg);
+                hrvAvgCurve.AddPoint(lastBeatTime, a.hrv_avg);
+                Redraw(zedGraphStress);
+            };
+            stress.StressIndexCalculatedEvent += (s, a) =>
+            {
+                stressCurve.AddPoint(a.time, a.stress_ind);
+                Redraw(zedGraphStress);
+            };
+            stress.Base_Line_CalculatedEvent += (s, a) => BaseLineCalculated(a);
+
+            db.create_session("Session " + Stamp(dateForName), Stamp(dateForName), Convert.ToString(comboBoxExperiment.SelectedValue), textBoxNote.Text);
+            SetRecording(true);
+        }
+
+        private void RRIntervalDetected(RR_Interval_Detected e)
+        {
+            rrCurve.AddPoint(e.time, e.RR_interval);
+            Redraw(zedGraphRecording);
+            labelHR.Text = "HR: " + e.HR;
+
+            lastBeatTime = e.time;
+            stress.AddRRinterval((int)e.RR_interval, e.time);
+
+            DateTime strapTime = firstBeatTime.AddSeconds(e.time);
+            DateTime pcTime = firstBeatTime.AddSeconds(e.PC_time);
+            db.add_RR_record(Stamp(strapTime), strapTime.Millisecond.ToString(), Stamp(pcTime), pcTime.Millisecond.ToString(),
+                e.RR_interval.ToString(CultureInfo.InvariantCulture), e.HR);
+        }
+
+        private void StepsAgregated(Steps_Agregated e)
+        {
+            stepsCurve.AddPoint(e.time, e.currentSteps);
+            Redraw(zedGraphRecording);
+            DateTime now = DateTime.Now;
+            db.add_AcclData_record(Stamp(now), now.Millisecond.ToString(), Stamp(now), now.Millisecond.ToString(), e.currentSteps.ToString(), e.currentSteps);
+        }
+
+        private void CadenceDetected(Cadence_Detected e)
+        {
+            labelCadence.Text = "Cadence: " + e.currentCadence;
+            db.add_GenarlData_record(Stamp(e.PC_time), e.PC_time.Millisecond.ToString(), Stamp(e.PC_time), e.PC_time.Millisecond.ToString(),
+                e.currentCadence.ToString(), e.currentCadence);
+        }
+
+        private void BaseLineCalculated(Base_Line_Calculated e)
+        {
+            string parameters = string.Join(";", new[] { e.a, e.b, e.mean_rr, e.stand_dev_rr, e.rmssd_rr }
+                .Select(v => v.ToString(CultureInfo.InvariantCulture)));
+            db.add_BaseLine_event("Base line", Stamp(DateTime.Now), parameters);
+            textBoxA.Text = e.a.ToString(CultureInfo.InvariantCulture);
+            textBoxB.Text = e.b.ToString(CultureInfo.InvariantCulture);
+        }
+
+        private void buttonSetBaseLine_Click(object sender, EventArgs e)
+        {
+            double a, b;
+            if (double.TryParse(textBoxA.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out a) &&
+                double.TryParse(textBoxB.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out b))
+                stress.set_base_line(a, b);
+            else
+                log += "\r\nThe base line's a and b must be numbers.";
+        }
+
+        private void buttonAddEvent_Click(object sender, EventArgs e)
+        {
+            db.add_event(textBoxEvent.Text, Stamp(DateTime.Now), "");
+        }
+
+        private void buttonStop_Click(object sender, EventArgs e)
+        {
+            ant.stopTimer();
+            ant.Stop();
+            db.close_session(Stamp(DateTime.Now));
+            log += ant.Log + ant.LogFP + ant.LogDevice;
+            ant = null;
+            SetRecording(false);
+        }
+
+        private void SetRecording(bool recording)
+        {
+            buttonStart.Enabled = !recording;
+            buttonStop.Enabled = buttonAddEvent.Enabled = buttonSetBaseLine.Enabled = recording;
+        }
+
+        private void timerLog_Tick(object sender, EventArgs e)
+        {
+            string text = ant == null ? log : log + ant.Log + ant.LogFP + ant.LogDevice;
+            if (textBoxLog.Text != text)
+            {
+                textBoxLog.Text = text;
+                textBoxLog.SelectionStart = text.Length;
+                textBoxLog.ScrollToCaret();
+            }
+        }
+
+        private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            if (ant != null) buttonStop_Click(this, EventArgs.Empty);
+            ((IDisposable)db).Dispose();
+        }
     }
 
     public class DebugDB : EventArgs

@@ -31,6 +31,18 @@ namespace Ant_HR_App.Tests
             return true;
         }
 
+        // The first value of a query on the AppData.db beside the tests.
+        public static object Scalar(string sql)
+        {
+            using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=AppData.db"))
+            {
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText = sql;
+                return command.ExecuteScalar();
+            }
+        }
+
         public static string DataFile(string suffix)
         {
             return "data\\" + MainForm.dateForName.ToString("yyyyMMdd_HHmmss") + suffix;
