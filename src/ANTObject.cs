@@ -244,12 +244,10 @@ namespace Ant_HR_App
                 {
                     device0 = new ANT_Device();
                 }
+                device0.deviceResponse += new ANT_Device.DeviceResponseHandler(DeviceResponse);
 
                 if (initRR)
                 {
-                    // Device-level replies are subscribed only when the heart-rate channel is
-                    // requested, so a foot-only session gets no DeviceResponse calls.
-                    device0.deviceResponse += new ANT_Device.DeviceResponseHandler(DeviceResponse);
                     channel0 = device0.getChannel(USER_ANT_CHANNEL);
                     channel0.channelResponse += new ANT_Channel.ChannelResponseHandler(ChannelResponseHR);
                     Log = Log + "\r\nInitialization was successful for channel0!";
@@ -280,6 +278,7 @@ namespace Ant_HR_App
         private void Start(bool startRR, bool startFP, ushort hr_device_id, ushort fp_device_id)
         {
             channelType = ANT_ReferenceLibrary.ChannelType.BASE_Slave_Receive_0x00;
+            start_time = DateTime.Now;
 
             try
             {
@@ -692,7 +691,7 @@ namespace Ant_HR_App
                                     }
 
                                     // Byte 0 is the page number. Page 1 has a stride counter in
-                                    // byte 3 and page 2 has a cadence in byte 3; other pages are
+                                    // byte 6 and page 2 has a cadence in byte 3; other pages are
                                     // ignored.
                                     if (response.getDataPayload()[0] == 1)
                                     {
@@ -700,26 +699,26 @@ namespace Ant_HR_App
                                         // counted before the session starts are not added.
                                         if (first_footpod_packet)
                                         {
-                                            init_num_of_steps = response.getDataPayload()[3];
+                                            init_num_of_steps = response.getDataPayload()[6];
                                             first_footpod_packet = false;
                                             curent_num_of_steps = init_num_of_steps;
                                         }
                                         else
                                         {
-                                            // Byte 3 counts modulo 256. For example, 250 then 3
+                                            // Byte 6 counts modulo 256. For example, 250 then 3
                                             // gives 256 + 3 - 250 = 9 steps. An unchanged value
                                             // gives 0, and the event is still raised.
-                                            if (response.getDataPayload()[3] < curent_num_of_steps)
+                                            if (response.getDataPayload()[6] < curent_num_of_steps)
                                             {
-                                                num_of_steps = (256 + response.getDataPayload()[3]) - curent_num_of_steps;
+                                                num_of_steps = (256 + response.getDataPayload()[6]) - curent_num_of_steps;
                                             }
                                             else
                                             {
-                                                num_of_steps = response.getDataPayload()[3] - curent_num_of_steps;
+                                                num_of_steps = response.getDataPayload()[6] - curent_num_of_steps;
                                             }
 
                                             total_num_of_steps += num_of_steps;
-                                            curent_num_of_steps = response.getDataPayload()[3];
+                                            curent_num_of_steps = response.getDataPayload()[6];
                                             if (Steps_Detected_Event != null)
                                             {
                                                 // The first argument is always 0, followed by the
@@ -733,8 +732,8 @@ namespace Ant_HR_App
                                     {                                        
                                         if (storeDebugFile)
                                         {
-                                        	// Elapsed seconds from start_time, which only the
-                                        	// first accepted heart-rate beat sets.
+                                        	// Elapsed seconds from start_time, which Start sets
+                                        	// and the first accepted heart-rate beat sets again.
                                         	current_time = DateTime.Now;
                                         	curTime = (current_time.Subtract(start_time).Milliseconds / 1000.0 + current_time.Subtract(start_time).Seconds + 
                                                        current_time.Subtract(start_time).Minutes * 60 + current_time.Subtract(start_time).Hours * 3600 +

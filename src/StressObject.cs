@@ -125,6 +125,15 @@ namespace Ant_HR_App
                                 previous_stress = top_stress;
                                 top_stress = (top_stress + 1) % stress_array_size;
                                 base_line++;
+
+                                try
+                                {
+                                    if (Base_Line_CalculatedEvent != null)
+                                    {
+                                        Base_Line_CalculatedEvent(this, new Base_Line_Calculated(a, b, mean_rr, stand_dev_rr, rmssd_rr));
+                                    }
+                                }
+                                catch (Exception e) { }
                             }
                         }
                         else if (base_line > 1)

@@ -42,5 +42,37 @@ namespace Ant_HR_App.Tests
             ant.Stop();
             Assert.Contains("Could not connect to any devices", ant.Log);
         }
+
+        [Fact]
+        public void AFootPodSessionCountsStridesInSecondsSinceItsStart()
+        {
+            TestSupport.Replay(
+                "# page 1: byte 3 distance, byte 6 stride count; page 2: byte 3 cadence",
+                "300 1 4E 01 00 00 10 01 66 05 08",
+                "50 1 4E 01 00 00 20 01 66 07 08",
+                "50 1 4E 02 FF FF 38 01 66 FF 00",
+                "50 1 4E 01 00 00 35 01 66 0A 08");
+            var totals = new List<int>();
+            var aggregated = new List<Steps_Agregated>();
+            ANTObject ant = new ANTObject(false, true, 0, 1);
+            ant.Steps_Detected_Event += (s, e) => { lock (totals) totals.Add(e.totalSteps); };
+            ant.Steps_Agregated_Event += (s, e) => aggregated.Add(e);
+            ant.setTimerInterval(100);
+            ant.startTimer();
+
+            Assert.True(TestSupport.Until(() => { lock (totals) return totals.Count == 2; } ));
+            Assert.True(TestSupport.Until(() => aggregated.Exists(e => e.currentSteps > 0)));
+            ant.stopTimer();
+            ant.Stop();
+
+            Assert.Equal(new[] { 2, 5 }, totals);
+            Assert.All(aggregated, e => Assert.InRange(e.time, 0, 10));
+            string[] cadence = File.ReadAllLines(TestSupport.DataFile("_CD.txt"));
+            Assert.Equal(2, cadence.Length);
+            Assert.Equal("56", cadence[1].Split(',')[1].Trim());
+            Assert.InRange(double.Parse(cadence[1].Split(',')[0]), 0, 10);
+            Assert.InRange(double.Parse(File.ReadAllLines(TestSupport.DataFile("_ST.txt"))[1].Split(',')[0]), 0, 10);
+            Assert.Contains("RESET_CMD", ant.LogDevice);
+        }
     }
 }
