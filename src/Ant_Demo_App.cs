@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
@@ -25,7 +26,7 @@ namespace Ant_HR_App
         private DateTime firstBeatTime;
         private double lastBeatTime;
         private string log = "";
-        private LineItem rrCurve, stepsCurve, rrAvgCurve, hrvAvgCurve, stressCurve;
+        private LineItem rrCurve, stepsCurve, rrAvgCurve, hrvAvgCurve, stressCurve, sessionCurve;
 
         public MainForm()
         {
@@ -41,6 +42,8 @@ namespace Ant_HR_App
             stressCurve = zedGraphStress.GraphPane.AddCurve("Stress index", new PointPairList(), Color.Black, SymbolType.None);
             stressCurve.IsY2Axis = true;
             zedGraphStress.GraphPane.Y2Axis.IsVisible = true;
+            SetTitles(zedGraphSession.GraphPane, "Session on the server", "RR interval [ms]", "");
+            sessionCurve = zedGraphSession.GraphPane.AddCurve("RR interval [ms]", new PointPairList(), Color.Red, SymbolType.None);
 
             db = new DataBaseObject();
             db.DebugDB_Event += (s, e) => log += e.dbg;
@@ -49,6 +52,19 @@ namespace Ant_HR_App
                 textBoxUser.Text = e.user;
                 textBoxPassword.Text = e.pass;
                 textBoxHRNumber.Text = e.HRdeviceID.ToString();
+            };
+            db.SessionTable_Event += (s, e) => dataGridViewSessions.DataSource = e.Sessions;
+            db.RRdataTable_Event += (s, e) => SessionIntervals(e.RRdata);
+            db.EventDataTable_Event += (s, e) =>
+            {
+                listBoxEvents.Items.Clear();
+                foreach (DataRow row in e.EventData.Rows) listBoxEvents.Items.Add(row["Timestamp"] + " " + row["Description"]);
+            };
+            db.ExperimentsDataTable_Event += (s, e) =>
+            {
+                comboBoxExperiment.DisplayMember = "Name";
+                comboBoxExperiment.ValueMember = "ID_Experiment";
+                comboBoxExperiment.DataSource = e.ExperimentsData;
             };
             // The constructor read the settings before anyone listened.
             db.load_connection_settings();
@@ -98,8 +114,12 @@ namespace Ant_HR_App
             ant.Steps_Detected_Event += (s, a) => OnUi(s, a, b => labelSteps.Text = "Steps: " + b.totalSteps);
             ant.Steps_Agregated_Event += (s, a) => OnUi(s, a, StepsAgregated);
             ant.Cadence_Detected_Event += (s, a) => OnUi(s, a, CadenceDetected);
-            ant.setTimerInterval(10000);
-            ant.startTimer();
+            // The step timer writes to the steps file, which only a foot pod session opens.
+            if (checkBoxFP.Checked)
+            {
+                ant.setTimerInterval(10000);
+                ant.startTimer();
+            }
 
             stress = new StressObject();
             stress.RR_HRV_avg_CalculatedEvent += (s, a) =>
@@ -171,6 +191,57 @@ namespace Ant_HR_App
         private void buttonAddEvent_Click(object sender, EventArgs e)
         {
             db.add_event(textBoxEvent.Text, Stamp(DateTime.Now), "");
+        }
+
+        private void buttonConnect_Click(object sender, EventArgs e)
+        {
+            int hrNumber;
+            int.TryParse(textBoxHRNumber.Text, out hrNumber);
+            db.saveDataBaseConnectionSettingd(textBoxUser.Text, textBoxPassword.Text, hrNumber);
+            db.SetUserPassword(textBoxUser.Text, textBoxPassword.Text);
+            db.authenticate_to_database();
+        }
+
+        private void buttonCloseSessions_Click(object sender, EventArgs e)
+        {
+            db.CloseOldSessions();
+        }
+
+        private void buttonSessions_Click(object sender, EventArgs e)
+        {
+            db.load_sessions();
+        }
+
+        private void buttonLoad_Click(object sender, EventArgs e)
+        {
+            if (dataGridViewSessions.CurrentRow != null)
+                db.load_rr_intervals(Convert.ToString(dataGridViewSessions.CurrentRow.Cells["ID_Session"].Value));
+        }
+
+        private void buttonExperiments_Click(object sender, EventArgs e)
+        {
+            db.load_experimets();
+        }
+
+        // Draws a loaded session's intervals at their strap time, in seconds from the first.
+        private void SessionIntervals(DataTable intervals)
+        {
+            sessionCurve.Clear();
+            DateTime first = DateTime.MinValue;
+            foreach (DataRow row in intervals.Rows)
+            {
+                DateTime time;
+                double ms, interval;
+                if (DateTime.TryParse(Convert.ToString(row["FS_timestamp"]), CultureInfo.InvariantCulture, DateTimeStyles.None, out time) &&
+                    double.TryParse(Convert.ToString(row["FS_ms"]), NumberStyles.Float, CultureInfo.InvariantCulture, out ms) &&
+                    double.TryParse(Convert.ToString(row["Value_text"]), NumberStyles.Float, CultureInfo.InvariantCulture, out interval))
+                {
+                    time = time.AddMilliseconds(ms);
+                    if (first == DateTime.MinValue) first = time;
+                    sessionCurve.AddPoint((time - first).TotalSeconds, interval);
+                }
+            }
+            Redraw(zedGraphSession);
         }
 
         private void buttonStop_Click(object sender, EventArgs e)

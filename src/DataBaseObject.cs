@@ -131,6 +131,7 @@ namespace Ant_HR_App
 
             UploadTimer.Interval = 300000;
             UploadTimer.Tick += new EventHandler(UploadTimer_Tick);
+            UploadTimer.Start();
         
         }
 

@@ -18,6 +18,7 @@ namespace Ant_HR_App
             this.textBoxUser = new System.Windows.Forms.TextBox();
             this.labelPassword = new System.Windows.Forms.Label();
             this.textBoxPassword = new System.Windows.Forms.TextBox();
+            this.buttonConnect = new System.Windows.Forms.Button();
             this.checkBoxHR = new System.Windows.Forms.CheckBox();
             this.textBoxHRNumber = new System.Windows.Forms.TextBox();
             this.checkBoxFP = new System.Windows.Forms.CheckBox();
@@ -26,6 +27,7 @@ namespace Ant_HR_App
             this.textBoxNote = new System.Windows.Forms.TextBox();
             this.labelExperiment = new System.Windows.Forms.Label();
             this.comboBoxExperiment = new System.Windows.Forms.ComboBox();
+            this.buttonExperiments = new System.Windows.Forms.Button();
             this.buttonStart = new System.Windows.Forms.Button();
             this.buttonStop = new System.Windows.Forms.Button();
             this.labelHR = new System.Windows.Forms.Label();
@@ -40,8 +42,17 @@ namespace Ant_HR_App
             this.textBoxB = new System.Windows.Forms.TextBox();
             this.buttonSetBaseLine = new System.Windows.Forms.Button();
             this.textBoxLog = new System.Windows.Forms.TextBox();
+            this.tabControl = new System.Windows.Forms.TabControl();
+            this.tabPageRecording = new System.Windows.Forms.TabPage();
             this.zedGraphRecording = new ZedGraph.ZedGraphControl();
             this.zedGraphStress = new ZedGraph.ZedGraphControl();
+            this.tabPageServer = new System.Windows.Forms.TabPage();
+            this.buttonCloseSessions = new System.Windows.Forms.Button();
+            this.buttonSessions = new System.Windows.Forms.Button();
+            this.buttonLoad = new System.Windows.Forms.Button();
+            this.dataGridViewSessions = new System.Windows.Forms.DataGridView();
+            this.listBoxEvents = new System.Windows.Forms.ListBox();
+            this.zedGraphSession = new ZedGraph.ZedGraphControl();
             this.timerLog = new System.Windows.Forms.Timer(this.components);
             this.SuspendLayout();
             // 
@@ -56,7 +67,7 @@ namespace Ant_HR_App
             // 
             this.textBoxUser.Location = new System.Drawing.Point(90, 12);
             this.textBoxUser.Name = "textBoxUser";
-            this.textBoxUser.Size = new System.Drawing.Size(200, 22);
+            this.textBoxUser.Size = new System.Drawing.Size(120, 22);
             // 
             // labelPassword
             // 
@@ -69,8 +80,16 @@ namespace Ant_HR_App
             // 
             this.textBoxPassword.Location = new System.Drawing.Point(90, 40);
             this.textBoxPassword.Name = "textBoxPassword";
-            this.textBoxPassword.Size = new System.Drawing.Size(200, 22);
+            this.textBoxPassword.Size = new System.Drawing.Size(120, 22);
             this.textBoxPassword.PasswordChar = '*';
+            // 
+            // buttonConnect
+            // 
+            this.buttonConnect.Location = new System.Drawing.Point(215, 12);
+            this.buttonConnect.Name = "buttonConnect";
+            this.buttonConnect.Size = new System.Drawing.Size(75, 50);
+            this.buttonConnect.Text = "Connect";
+            this.buttonConnect.Click += new System.EventHandler(this.buttonConnect_Click);
             // 
             // checkBoxHR
             // 
@@ -125,8 +144,16 @@ namespace Ant_HR_App
             // 
             this.comboBoxExperiment.Location = new System.Drawing.Point(90, 152);
             this.comboBoxExperiment.Name = "comboBoxExperiment";
-            this.comboBoxExperiment.Size = new System.Drawing.Size(200, 22);
+            this.comboBoxExperiment.Size = new System.Drawing.Size(112, 22);
             this.comboBoxExperiment.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            // 
+            // buttonExperiments
+            // 
+            this.buttonExperiments.Location = new System.Drawing.Point(206, 150);
+            this.buttonExperiments.Name = "buttonExperiments";
+            this.buttonExperiments.Size = new System.Drawing.Size(84, 26);
+            this.buttonExperiments.Text = "Experiments";
+            this.buttonExperiments.Click += new System.EventHandler(this.buttonExperiments_Click);
             // 
             // buttonStart
             // 
@@ -233,19 +260,93 @@ namespace Ant_HR_App
             this.textBoxLog.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
             this.textBoxLog.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left;
             // 
+            // tabControl
+            // 
+            this.tabControl.Location = new System.Drawing.Point(300, 12);
+            this.tabControl.Name = "tabControl";
+            this.tabControl.Size = new System.Drawing.Size(680, 642);
+            this.tabControl.Controls.Add(this.tabPageRecording);
+            this.tabControl.Controls.Add(this.tabPageServer);
+            this.tabControl.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
+            // 
+            // tabPageRecording
+            // 
+            this.tabPageRecording.Location = new System.Drawing.Point(4, 22);
+            this.tabPageRecording.Name = "tabPageRecording";
+            this.tabPageRecording.Size = new System.Drawing.Size(672, 616);
+            this.tabPageRecording.Text = "Recording";
+            this.tabPageRecording.Controls.Add(this.zedGraphRecording);
+            this.tabPageRecording.Controls.Add(this.zedGraphStress);
+            // 
             // zedGraphRecording
             // 
-            this.zedGraphRecording.Location = new System.Drawing.Point(300, 12);
+            this.zedGraphRecording.Location = new System.Drawing.Point(6, 6);
             this.zedGraphRecording.Name = "zedGraphRecording";
-            this.zedGraphRecording.Size = new System.Drawing.Size(680, 320);
-            this.zedGraphRecording.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
+            this.zedGraphRecording.Size = new System.Drawing.Size(660, 300);
             // 
             // zedGraphStress
             // 
-            this.zedGraphStress.Location = new System.Drawing.Point(300, 336);
+            this.zedGraphStress.Location = new System.Drawing.Point(6, 310);
             this.zedGraphStress.Name = "zedGraphStress";
-            this.zedGraphStress.Size = new System.Drawing.Size(680, 318);
-            this.zedGraphStress.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
+            this.zedGraphStress.Size = new System.Drawing.Size(660, 300);
+            // 
+            // tabPageServer
+            // 
+            this.tabPageServer.Location = new System.Drawing.Point(4, 22);
+            this.tabPageServer.Name = "tabPageServer";
+            this.tabPageServer.Size = new System.Drawing.Size(672, 616);
+            this.tabPageServer.Text = "Server";
+            this.tabPageServer.Controls.Add(this.buttonCloseSessions);
+            this.tabPageServer.Controls.Add(this.buttonSessions);
+            this.tabPageServer.Controls.Add(this.buttonLoad);
+            this.tabPageServer.Controls.Add(this.dataGridViewSessions);
+            this.tabPageServer.Controls.Add(this.listBoxEvents);
+            this.tabPageServer.Controls.Add(this.zedGraphSession);
+            // 
+            // buttonCloseSessions
+            // 
+            this.buttonCloseSessions.Location = new System.Drawing.Point(6, 6);
+            this.buttonCloseSessions.Name = "buttonCloseSessions";
+            this.buttonCloseSessions.Size = new System.Drawing.Size(100, 26);
+            this.buttonCloseSessions.Text = "Close sessions";
+            this.buttonCloseSessions.Click += new System.EventHandler(this.buttonCloseSessions_Click);
+            // 
+            // buttonSessions
+            // 
+            this.buttonSessions.Location = new System.Drawing.Point(112, 6);
+            this.buttonSessions.Name = "buttonSessions";
+            this.buttonSessions.Size = new System.Drawing.Size(90, 26);
+            this.buttonSessions.Text = "Sessions";
+            this.buttonSessions.Click += new System.EventHandler(this.buttonSessions_Click);
+            // 
+            // buttonLoad
+            // 
+            this.buttonLoad.Location = new System.Drawing.Point(208, 6);
+            this.buttonLoad.Name = "buttonLoad";
+            this.buttonLoad.Size = new System.Drawing.Size(90, 26);
+            this.buttonLoad.Text = "Load";
+            this.buttonLoad.Click += new System.EventHandler(this.buttonLoad_Click);
+            // 
+            // dataGridViewSessions
+            // 
+            this.dataGridViewSessions.Location = new System.Drawing.Point(6, 38);
+            this.dataGridViewSessions.Name = "dataGridViewSessions";
+            this.dataGridViewSessions.Size = new System.Drawing.Size(660, 200);
+            this.dataGridViewSessions.ReadOnly = true;
+            this.dataGridViewSessions.AllowUserToAddRows = false;
+            this.dataGridViewSessions.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.FullRowSelect;
+            // 
+            // listBoxEvents
+            // 
+            this.listBoxEvents.Location = new System.Drawing.Point(6, 244);
+            this.listBoxEvents.Name = "listBoxEvents";
+            this.listBoxEvents.Size = new System.Drawing.Size(200, 366);
+            // 
+            // zedGraphSession
+            // 
+            this.zedGraphSession.Location = new System.Drawing.Point(212, 244);
+            this.zedGraphSession.Name = "zedGraphSession";
+            this.zedGraphSession.Size = new System.Drawing.Size(454, 366);
             // 
             // timerLog
             // 
@@ -260,6 +361,7 @@ namespace Ant_HR_App
             this.Controls.Add(this.textBoxUser);
             this.Controls.Add(this.labelPassword);
             this.Controls.Add(this.textBoxPassword);
+            this.Controls.Add(this.buttonConnect);
             this.Controls.Add(this.checkBoxHR);
             this.Controls.Add(this.textBoxHRNumber);
             this.Controls.Add(this.checkBoxFP);
@@ -268,6 +370,7 @@ namespace Ant_HR_App
             this.Controls.Add(this.textBoxNote);
             this.Controls.Add(this.labelExperiment);
             this.Controls.Add(this.comboBoxExperiment);
+            this.Controls.Add(this.buttonExperiments);
             this.Controls.Add(this.buttonStart);
             this.Controls.Add(this.buttonStop);
             this.Controls.Add(this.labelHR);
@@ -282,8 +385,7 @@ namespace Ant_HR_App
             this.Controls.Add(this.textBoxB);
             this.Controls.Add(this.buttonSetBaseLine);
             this.Controls.Add(this.textBoxLog);
-            this.Controls.Add(this.zedGraphRecording);
-            this.Controls.Add(this.zedGraphStress);
+            this.Controls.Add(this.tabControl);
             this.Name = "MainForm";
             this.Text = "ANT heart rate and foot pod";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainForm_FormClosing);
@@ -295,6 +397,7 @@ namespace Ant_HR_App
         private System.Windows.Forms.TextBox textBoxUser;
         private System.Windows.Forms.Label labelPassword;
         private System.Windows.Forms.TextBox textBoxPassword;
+        private System.Windows.Forms.Button buttonConnect;
         private System.Windows.Forms.CheckBox checkBoxHR;
         private System.Windows.Forms.TextBox textBoxHRNumber;
         private System.Windows.Forms.CheckBox checkBoxFP;
@@ -303,6 +406,7 @@ namespace Ant_HR_App
         private System.Windows.Forms.TextBox textBoxNote;
         private System.Windows.Forms.Label labelExperiment;
         private System.Windows.Forms.ComboBox comboBoxExperiment;
+        private System.Windows.Forms.Button buttonExperiments;
         private System.Windows.Forms.Button buttonStart;
         private System.Windows.Forms.Button buttonStop;
         private System.Windows.Forms.Label labelHR;
@@ -317,8 +421,17 @@ namespace Ant_HR_App
         private System.Windows.Forms.TextBox textBoxB;
         private System.Windows.Forms.Button buttonSetBaseLine;
         private System.Windows.Forms.TextBox textBoxLog;
+        private System.Windows.Forms.TabControl tabControl;
+        private System.Windows.Forms.TabPage tabPageRecording;
         private ZedGraph.ZedGraphControl zedGraphRecording;
         private ZedGraph.ZedGraphControl zedGraphStress;
+        private System.Windows.Forms.TabPage tabPageServer;
+        private System.Windows.Forms.Button buttonCloseSessions;
+        private System.Windows.Forms.Button buttonSessions;
+        private System.Windows.Forms.Button buttonLoad;
+        private System.Windows.Forms.DataGridView dataGridViewSessions;
+        private System.Windows.Forms.ListBox listBoxEvents;
+        private ZedGraph.ZedGraphControl zedGraphSession;
         private System.Windows.Forms.Timer timerLog;
     }
 }
