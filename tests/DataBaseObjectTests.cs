@@ -59,13 +59,7 @@ namespace Ant_HR_App.Tests
 
         private object ServerScalar(string sql)
         {
-            using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + serverDb))
-            {
-                connection.Open();
-                var command = connection.CreateCommand();
-                command.CommandText = sql;
-                return command.ExecuteScalar();
-            }
+            return TestSupport.Scalar(sql, serverDb);
         }
 
         // A session recorded while offline, with two beats and an event, uploaded on connecting.

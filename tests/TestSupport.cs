@@ -31,10 +31,10 @@ namespace Ant_HR_App.Tests
             return true;
         }
 
-        // The first value of a query on the AppData.db beside the tests.
-        public static object Scalar(string sql)
+        // The first value of a query, by default on the AppData.db beside the tests.
+        public static object Scalar(string sql, string database = "AppData.db")
         {
-            using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=AppData.db"))
+            using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + database))
             {
                 connection.Open();
                 var command = connection.CreateCommand();
