@@ -26,6 +26,8 @@ namespace Ant_HR_App
         private DateTime firstBeatTime;
         private double lastBeatTime;
         private string log = "";
+        // How much of the form's log and of the receiver's three logs the log box already shows.
+        private int logShown, antLogShown, antLogFPShown, antLogDeviceShown;
         private LineItem rrCurve, stepsCurve, rrAvgCurve, hrvAvgCurve, stressCurve, sessionCurve;
 
         public MainForm()
@@ -107,6 +109,7 @@ namespace Ant_HR_App
             foreach (LineItem curve in new[] { rrCurve, stepsCurve, rrAvgCurve, hrvAvgCurve, stressCurve }) curve.Clear();
 
             ant = new ANTObject(checkBoxHR.Checked, checkBoxFP.Checked, hrNumber, fpNumber);
+            antLogShown = antLogFPShown = antLogDeviceShown = 0;
             ant.First_RR_Interval_Detected_Event += (s, a) => OnUi(s, a, b => firstBeatTime = b.PC_time);
             ant.RR_Interval_Detected_Event += (s, a) => OnUi(s, a, RRIntervalDetected);
             ant.Missed_RR_Interval_Event += (s, a) => OnUi(s, a, b => labelMissed.Text = "Missed: " + b.total_missed);
@@ -249,7 +252,7 @@ namespace Ant_HR_App
             ant.stopTimer();
             ant.Stop();
             db.close_session(Stamp(DateTime.Now));
-            log += ant.Log + ant.LogFP + ant.LogDevice;
+            timerLog_Tick(this, EventArgs.Empty);
             ant = null;
             SetRecording(false);
         }
@@ -262,13 +265,17 @@ namespace Ant_HR_App
 
         private void timerLog_Tick(object sender, EventArgs e)
         {
-            string text = ant == null ? log : log + ant.Log + ant.LogFP + ant.LogDevice;
-            if (textBoxLog.Text != text)
-            {
-                textBoxLog.Text = text;
-                textBoxLog.SelectionStart = text.Length;
-                textBoxLog.ScrollToCaret();
-            }
+            string added = NotShown(log, ref logShown);
+            if (ant != null) added += NotShown(ant.Log, ref antLogShown) + NotShown(ant.LogFP, ref antLogFPShown) + NotShown(ant.LogDevice, ref antLogDeviceShown);
+            if (added.Length > 0) textBoxLog.AppendText(added);
+        }
+
+        // The logs only grow at their end, so what is past the shown length is new.
+        private static string NotShown(string text, ref int shown)
+        {
+            string added = text.Substring(shown);
+            shown = text.Length;
+            return added;
         }
 
         private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
