@@ -29,8 +29,8 @@ namespace Ant_HR_App
         //7 = loadrrintervals, 8 = old session upload, 9 = record upload, 10 = old record upload, 11 = estabilished connection
         //12=old RRdata upload, 13=old event upload, 14=Close session, 15 = Load Events, 16 = Load Experiments
 
-        int IDServer;       //ID of the server in DB
-        int IDSubject;      //ID of the subject in DB
+        int IDServer = -1;  //ID of the server in DB
+        int IDSubject = -1; //ID of the subject in DB
         int IDSession_local;//ID of the current session in local DB
         int IDSession_signal_RR;
         int IDSession_signal_FP;

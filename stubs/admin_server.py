@@ -21,7 +21,7 @@ create table if not exists users (id integer primary key, username text unique, 
 create table if not exists experiments (id integer primary key, name text, description text);
 create table if not exists servers (id integer primary key, name text, description text, url text,
     ip_address text, mac_address text);
-create table if not exists sessions (id integer primary key, owner integer, name text, description text,
+create table if not exists sessions (id integer primary key, name text, description text,
     start_date text, stop_date text, id_experiment text, id_server text, id_subject text, note text);
 create table if not exists records (id integer primary key, id_session integer, kind text, fs_timestamp text,
     fs_ms text, global_timestamp text, global_ms text, value_text text, value_double text);
@@ -79,9 +79,9 @@ class Admin:
         if self.user is None:
             return -100
         if action == "Create_Old_Session":
-            return self.insert("insert into sessions (owner, name, description, start_date, stop_date, id_experiment, id_server, id_subject, note)"
-                               " values (?, ?, ?, ?, ?, ?, ?, ?, ?)",
-                               (self.user, p.get("Name"), p.get("Description"), p.get("Start_Date"), p.get("Stop_Date"),
+            return self.insert("insert into sessions (name, description, start_date, stop_date, id_experiment, id_server, id_subject, note)"
+                               " values (?, ?, ?, ?, ?, ?, ?, ?)",
+                               (p.get("Name"), p.get("Description"), p.get("Start_Date"), p.get("Stop_Date"),
                                 p.get("ID_Experiment"), p.get("ID_Server"), p.get("ID_Subject"), p.get("Note")))
         if action == "Close_Session":
             changed = self.db.execute("update sessions set stop_date=? where id=?", (p.get("Stop_Date"), p.get("ID_Session"))).rowcount
@@ -96,8 +96,8 @@ class Admin:
             return self.insert("insert into events (id_session, kind, description, time_stamp, parameters) values (?, ?, ?, ?, ?)",
                                (p.get("ID_Session"), EVENT_KINDS[action], p.get("Description"), p.get("Time_stamp"), p.get("Parameters")))
         if action == "Get_User_Sessions_TXT":
-            return rows(self.db.execute("select id, name, description, start_date, stop_date, note from sessions where owner=? order by id",
-                                        (self.user,)))
+            return rows(self.db.execute("select id, name, description, start_date, stop_date, note from sessions where id_subject=? order by id",
+                                        (str(self.user),)))
         if action == "Get_Session_RR_Intervals_TXT":
             return rows(self.db.execute("select fs_timestamp, fs_ms, global_timestamp, global_ms, value_text, value_double from records"
                                         " where id_session=? and kind='rr' order by id", (p.get("ID_Session"),)))
