@@ -38,7 +38,8 @@ namespace Ant_HR_App.Tests
         public void WithoutAReceiverTheLogSaysNoDevice()
         {
             Environment.SetEnvironmentVariable("ANT_REPLAY", null);
-            ANTObject ant = new ANTObject(true, false, 1, 0);
+            // No channel, so no data file: a failed Stop leaves its files open for the next session of that second.
+            ANTObject ant = new ANTObject(false, false, 0, 0);
             ant.Stop();
             Assert.Contains("Could not connect to any devices", ant.Log);
         }
