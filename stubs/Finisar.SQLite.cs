@@ -116,13 +116,11 @@ namespace Finisar.SQLite
         }
     }
 
+    // DataBaseObject only declares and disposes one; nothing fills it.
     public class SQLiteDataAdapter : IDisposable
     {
-        private readonly SqliteDataAdapter adapter = new SqliteDataAdapter();
-
         public void Dispose()
         {
-            adapter.Dispose();
         }
     }
 }
