@@ -68,9 +68,9 @@ namespace Ant_HR_App
         /// </summary>
         private bool debug = false;
         /// <summary>
-        /// Last accepted sequence byte (payload byte 6) from the strap. It starts at 0, so a first
-        /// packet with 0 is dropped as a repeat, one with 1 is taken as the next beat, and any
-        /// other value is counted as lost.
+        /// Last sequence byte (payload byte 6) from the strap. It starts at 0, so a first packet
+        /// with 0 is dropped as a repeat; the first packet kept only sets this byte and
+        /// old_RR_peak, and no beat is accepted or counted as lost before it.
         /// </summary>
         private byte oldByte = 0;
         private DateTime current_time;
@@ -207,20 +207,26 @@ namespace Ant_HR_App
         {            
             // Resets the receiver and its USB link, then shuts the instance down through a
             // reference to device0, and only then closes the files. An exception at any step is
-            // caught and discarded, and the steps after it do not run.
+            // caught and discarded; the files are closed even when the receiver's steps fail.
             try
             {
-                device0.ResetSystem();
-                device0.ResetUSB();
-                ANT_Device.shutdownDeviceInstance(ref device0);
-                if (useRRgl)
+                try
                 {
-                    myFile_RR_intervals.Close();
+                    device0.ResetSystem();
+                    device0.ResetUSB();
+                    ANT_Device.shutdownDeviceInstance(ref device0);
                 }
-                if (useFPgl)
+                finally
                 {
-                    myFile_Steps.Close();
-                    myFile_Cadence.Close();
+                    if (useRRgl)
+                    {
+                        myFile_RR_intervals.Close();
+                    }
+                    if (useFPgl)
+                    {
+                        myFile_Steps.Close();
+                        myFile_Cadence.Close();
+                    }
                 }
             }
             catch (Exception)
@@ -463,8 +469,9 @@ namespace Ant_HR_App
                                     {
                                         // The byte cast keeps the sum in byte range, so 255
                                         // followed by 0 counts as consecutive. Any other jump, for
-                                        // example 10 then 13, goes to the lost-packet branch.
-                                        if ((byte)(oldByte + 1) == response.getDataPayload()[6])
+                                        // example 10 then 13, goes to the lost-packet branch
+                                        // once a beat was accepted.
+                                        if ((byte)(oldByte + 1) == response.getDataPayload()[6] && (!startRR || old_RR_peak > 0))
                                         {
                                             // The first accepted beat fixes both clocks: the strap
                                             // time that later belt times are measured from, and
@@ -476,6 +483,13 @@ namespace Ant_HR_App
                                                 // time in 1/1024 s, and multiplying by 1000/1024
                                                 // gives ms. For example, raw 2048 becomes 2000.0.
                                                 start_time_on_belt = ((response.getDataPayload()[4] + (response.getDataPayload()[5] * 256)) * 1000.0) / 1024.0;
+                                                // A wrap since the packet before adds a turn
+                                                // below, so the start takes it too and this beat
+                                                // is at 0.
+                                                if (start_time_on_belt <= old_RR_peak)
+                                                {
+                                                    start_time_on_belt += 64000;
+                                                }
                                                 start_time = DateTime.Now;
                                                 startRR = false;
                                                 if (First_RR_Interval_Detected_Event != null)
@@ -491,9 +505,7 @@ namespace Ant_HR_App
                                             // The 16-bit time rolls over after 64000 ms, so when
                                             // the new time is not larger than the old one, 64000
                                             // is added. Example: old 63500 and new 300 give 300 +
-                                            // 64000 - 63500 = 800 ms, and belt_turn becomes 1. On
-                                            // the first beat old_RR_peak is still 0, so the
-                                            // interval equals the raw event time.
+                                            // 64000 - 63500 = 800 ms, and belt_turn becomes 1.
                                             if (new_RR_peak > old_RR_peak)
                                             {
                                                 cur_RR_interval = Math.Round(new_RR_peak - old_RR_peak);
@@ -557,7 +569,7 @@ namespace Ant_HR_App
                                             // compared with this one.
                                             previous_time = current_time_on_belt;
                                         }
-                                        else
+                                        else if (!startRR)
                                         {
                                             // On a skipped sequence the beat is not reported and
                                             // the belt time is not updated. old_RR_peak below

@@ -306,7 +306,7 @@ namespace Ant_HR_App
             user = usr_arg;
             pass = pass_arg;
             try{
-                HRdeviceID = short.Parse(HRdeviceID_arg);
+                HRdeviceID = ushort.Parse(HRdeviceID_arg);
             }
             catch (Exception) { }
         }

@@ -60,6 +60,9 @@ namespace Ant_HR_App
 
         int id_event_old;
 
+        Queue<string> stop_dates = new Queue<string>();  //sessions that CloseOldSessions still has to close
+        Queue<string> global_ids = new Queue<string>();
+
         public bool end_of_session = false;
 
         string Event_Desc;
@@ -201,6 +204,7 @@ namespace Ant_HR_App
             }
             catch(Exception e)
             {
+                sql_con.Close();
                 if (DebugDB_Event != null) DebugDB_Event(this, new DebugDB("\r\n" + e.Message));
             }
 
@@ -390,8 +394,8 @@ namespace Ant_HR_App
                 sql_con.Open();
                 sql_cmd = sql_con.CreateCommand();
                 sql_cmd.CommandText = "SELECT stop_date, id_global from sessions where id_global>-1 and stop_date!=\"\"";
-                Queue<string> stop_dates = new Queue<string>();
-                Queue<string> global_ids = new Queue<string>(); 
+                stop_dates = new Queue<string>();
+                global_ids = new Queue<string>(); 
                 SQLiteDataReader r = sql_cmd.ExecuteReader();
 
                 while (r.Read())
@@ -402,7 +406,8 @@ namespace Ant_HR_App
                 r.Close();
                 sql_con.Close();
 
-                while (stop_dates.Count > 0)
+                // One at a time: a Navigate cancels the one before it, so case 14 sends the next.
+                if (stop_dates.Count > 0)
                 {
                     string stop = stop_dates.Dequeue();
                     string IDS = global_ids.Dequeue();
@@ -503,7 +508,7 @@ namespace Ant_HR_App
         public void authenticate_to_database()
         {
             type_of_request = 1;
-            WebBr.Navigate(serverAddress + "?action=authentication&username=" + username + "&password=" + password);
+            WebBr.Navigate(serverAddress + "?action=authentication&username=" + Uri.EscapeDataString(username) + "&password=" + Uri.EscapeDataString(password));
         }
 
         private void get_ID_server()
@@ -513,7 +518,7 @@ namespace Ant_HR_App
             NetworkInterface[] m = NetworkInterface.GetAllNetworkInterfaces();
             string strHostName = Dns.GetHostName();
             string addr = Dns.GetHostByName(strHostName).AddressList[0].ToString();
-            string mac = m[NetworkInterface.LoopbackInterfaceIndex].GetPhysicalAddress().ToString();
+            string mac = m.First(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback).GetPhysicalAddress().ToString();
 
             WebBr.Navigate(serverAddress + "?action=Get_ID_Server_For_MAC&MAC_Address=" + mac);
         }
@@ -525,7 +530,7 @@ namespace Ant_HR_App
             NetworkInterface[] m = NetworkInterface.GetAllNetworkInterfaces();
             String strHostName = Dns.GetHostName();
             String addr = Dns.GetHostByName(strHostName).AddressList[0].ToString();
-            String mac = m[NetworkInterface.LoopbackInterfaceIndex].GetPhysicalAddress().ToString();
+            String mac = m.First(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback).GetPhysicalAddress().ToString();
             
             WebBr.Navigate(serverAddress + "?action=Add_Server&Name="+strHostName+"&Description=&URL=&IP_Address="+addr+ "&MAC_Address=" + mac);
         }
@@ -546,7 +551,7 @@ namespace Ant_HR_App
         public void create_old_session(string name, string start_date, string stop_date, string experiment, string subject, string note)
         {
             type_of_request = 8;
-            WebBr.Navigate(serverAddress + "?action=Create_Old_Session&Name=" + "Session on " + start_date + "&Description=&Start_Date=" + start_date + "&Stop_Date=" + stop_date + "&ID_Experiment=" + experiment + "&ID_Server=" + IDServer + "&ID_Subject=" + subject + "&Note=" + note);
+            WebBr.Navigate(serverAddress + "?action=Create_Old_Session&Name=" + Uri.EscapeDataString("Session on " + start_date) + "&Description=&Start_Date=" + Uri.EscapeDataString(start_date) + "&Stop_Date=" + Uri.EscapeDataString(stop_date) + "&ID_Experiment=" + experiment + "&ID_Server=" + IDServer + "&ID_Subject=" + subject + "&Note=" + Uri.EscapeDataString(note));
         }
 
         public void close_old_session(string IDSession, string stop_date)
@@ -692,7 +697,7 @@ namespace Ant_HR_App
             Event_IDSess = IDsess;
             type_of_request = 12;
             WebBr.Navigate(serverAddress + "?action=Add_BaseLine_Event&ID_Session=" + IDsess +
-                "&Description=" + Desc + "&Time_stamp=" + TimeStmp + "&Parameters=" + Params);
+                "&Description=" + Uri.EscapeDataString(Desc) + "&Time_stamp=" + Uri.EscapeDataString(TimeStmp) + "&Parameters=" + Uri.EscapeDataString(Params));
         }
 
         public int add_event(string Desc, string TimeStmp, string Params)
@@ -719,7 +724,7 @@ namespace Ant_HR_App
         
             type_of_request = 13;
             WebBr.Navigate(serverAddress + "?action=Add_Event&ID_Session=" + IDsess +
-                "&Description=" + Desc + "&Time_stamp=" + TimeStmp + "&Parameters=" + Params);
+                "&Description=" + Uri.EscapeDataString(Desc) + "&Time_stamp=" + Uri.EscapeDataString(TimeStmp) + "&Parameters=" + Uri.EscapeDataString(Params));
         }
 
         #endregion
@@ -1029,9 +1034,9 @@ namespace Ant_HR_App
                                 }
                                 if (SessionTable_Event != null) SessionTable_Event(this, new SessionTable(dgv_Sessions));
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
-
+                                if (DebugDB_Event != null) DebugDB_Event(this, new DebugDB("\r\n" + ex.Message));
                             }
 
                             Finished_flag = false;
@@ -1059,8 +1064,9 @@ namespace Ant_HR_App
 
 
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
+                                if (DebugDB_Event != null) DebugDB_Event(this, new DebugDB("\r\n" + ex.Message));
                             }
 
 
@@ -1140,8 +1146,7 @@ namespace Ant_HR_App
                             }
                             else
                             {
-                                if (DebugDB_Event != null) DebugDB_Event(this, new DebugDB("\r\nRetrying ...."));
-                                UploadOldRecords();
+                                if (DebugDB_Event != null) DebugDB_Event(this, new DebugDB("\r\nError during uploading record. Automatic uploading will be started again later."));
                                 Finished_flag = false;
                             }
                             Finished_flag = false;
@@ -1205,6 +1210,8 @@ namespace Ant_HR_App
                             {
                                 if (DebugDB_Event != null) DebugDB_Event(this, new DebugDB("\r\nSession closed!"));
                             }
+                            Finished_flag = false;
+                            if (stop_dates.Count > 0) close_old_session(global_ids.Dequeue(), stop_dates.Dequeue());
                             break;
                         }
                     #endregion
@@ -1226,9 +1233,9 @@ namespace Ant_HR_App
                                 if (EventDataTable_Event != null) EventDataTable_Event(this, new EventDataTable(Event_dataTable));
 
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
-
+                                if (DebugDB_Event != null) DebugDB_Event(this, new DebugDB("\r\n" + ex.Message));
                             }
 
                             Finished_flag = false;
@@ -1256,9 +1263,9 @@ namespace Ant_HR_App
                                 if (ExperimentsDataTable_Event != null) ExperimentsDataTable_Event(this, new ExperimentsDataTable(Experiments_dataTable));
 
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
-
+                                if (DebugDB_Event != null) DebugDB_Event(this, new DebugDB("\r\n" + ex.Message));
                             }
 
                             Finished_flag = false;
@@ -1272,7 +1279,9 @@ namespace Ant_HR_App
 
         private void WebBr_Navigated(Object sender, EventArgs e)
         {
-            if (WebBr.DocumentText == "-100")
+            // -100 answers every request made without a valid login; only for the sign-in itself
+            // does it mean wrong credentials, and the session cases handle an expired login.
+            if (WebBr.DocumentText == "-100" && type_of_request == 1)
             {
                 if (DebugDB_Event != null) DebugDB_Event(this, new DebugDB("\r\nWrong username or password!"));
                 return;

@@ -21,7 +21,9 @@ namespace Ant_HR_App
         private double a, b, mean_rr, stand_dev_rr, rmssd_rr;
         private bool base_line_loaded;
 
-        public StressObject(int array_size_arg = 300, int stress_array_size_arg = 300, double t_const_arg = 0.1, double t_const1_arg = 0.1, int time_window_arg = 120, int base_line_window_arg = 300)
+        // The default sizes hold the 120 s window and the 300 s base line of beats up to 255 bpm, the
+        // most a strap reports; a ring that fills before its time is up overwrites what it still needs.
+        public StressObject(int array_size_arg = 600, int stress_array_size_arg = 1500, double t_const_arg = 0.1, double t_const1_arg = 0.1, int time_window_arg = 120, int base_line_window_arg = 300)
         {
             array_size = array_size_arg;
             stress_array_size = stress_array_size_arg;

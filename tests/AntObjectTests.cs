@@ -11,7 +11,7 @@ namespace Ant_HR_App.Tests
         public void HeartStrapPacketsGiveIntervalsAcrossAWrapAndASkippedBeat()
         {
             TestSupport.Replay(
-                "# beat times 63000 ms, then 0 after the 16-bit wrap, a repeat, a skipped count, 3000 ms",
+                "# beat times 63000 ms (count 1, only a reference), then 0 after the 16-bit wrap, a repeat, a skipped count, 3000 ms",
                 "300 0 4E 04 FF 00 00 00 FC 01 4B",
                 "50 0 4E 04 FF 00 00 00 00 02 4C",
                 "50 0 4E 04 FF 00 00 00 00 02 4C",
@@ -23,25 +23,26 @@ namespace Ant_HR_App.Tests
             ant.RR_Interval_Detected_Event += (s, e) => { lock (intervals) intervals.Add(e); };
             ant.Missed_RR_Interval_Event += (s, e) => missed.Add(e);
 
-            Assert.True(TestSupport.Until(() => { lock (intervals) return intervals.Count == 3; }));
+            Assert.True(TestSupport.Until(() => { lock (intervals) return intervals.Count == 2; }));
             ant.Stop();
 
-            Assert.Equal(new[] { 0.0, 1.0, 4.0 }, intervals.ConvertAll(e => e.time));
-            Assert.Equal(new[] { 63000.0, 1000.0, 1000.0 }, intervals.ConvertAll(e => e.RR_interval));
-            Assert.Equal(78, intervals[2].HR);
+            Assert.Equal(new[] { 0.0, 3.0 }, intervals.ConvertAll(e => e.time));
+            Assert.Equal(new[] { 1000.0, 1000.0 }, intervals.ConvertAll(e => e.RR_interval));
+            Assert.Equal(78, intervals[1].HR);
             Assert.Single(missed);
             Assert.Equal(new[] { 1, 2, 4 }, new[] { missed[0].total_missed, missed[0].old_seq_num, missed[0].new_seq_num });
-            Assert.Equal(new[] { "t,rr", "0, 63000", "1, 1000", "4, 1000" }, File.ReadAllLines(TestSupport.DataFile("_RR.txt")));
+            Assert.Equal(new[] { "t,rr", "0, 1000", "3, 1000" }, File.ReadAllLines(TestSupport.DataFile("_RR.txt")));
         }
 
         [Fact]
         public void WithoutAReceiverTheLogSaysNoDevice()
         {
             Environment.SetEnvironmentVariable("ANT_REPLAY", null);
-            // No channel, so no data file: a failed Stop leaves its files open for the next session of that second.
-            ANTObject ant = new ANTObject(false, false, 0, 0);
+            ANTObject ant = new ANTObject(true, false, 0, 0);
             ant.Stop();
             Assert.Contains("Could not connect to any devices", ant.Log);
+            // Stop still closes the data file, with what was written.
+            Assert.Equal(new[] { "t,rr" }, File.ReadAllLines(TestSupport.DataFile("_RR.txt")));
         }
 
         [Fact]

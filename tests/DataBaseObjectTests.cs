@@ -79,13 +79,14 @@ namespace Ant_HR_App.Tests
         [Fact]
         public void AWrongPasswordIsRefusedAndTheRightOneSignsIn()
         {
+            ServerScalar("update users set password='a+b&c#d' where username='demo'");
             Connect("wrong");
             Assert.True(TestSupport.Until(() => log.Contains("Wrong username or password!")), log);
             Assert.DoesNotContain("User successfully authenticated!", log);
 
-            Connect("demo");
+            Connect("a+b&c#d");
             Assert.True(TestSupport.Until(() => log.Contains("User successfully authenticated!")), log);
-            Assert.Equal(new[] { "demo", "demo", "1" }, File.ReadAllLines("config/database_connection.dat"));
+            Assert.Equal(new[] { "demo", "a+b&c#d", "1" }, File.ReadAllLines("config/database_connection.dat"));
         }
 
         [Fact]
@@ -105,12 +106,32 @@ namespace Ant_HR_App.Tests
         [Fact]
         public void ClosingOldSessionsSetsTheStopDateOnTheServer()
         {
+            db.create_session("Earlier session", "2026-12-18 09:00:00", "1", "");
+            db.close_session("2026-12-18 09:30:00");
             long global = RecordAndUpload(false);
             Assert.Equal("", ServerScalar("select stop_date from sessions where id=" + global));
 
             db.close_session("2026-12-18 10:45:00");
             db.CloseOldSessions();
             Assert.True(TestSupport.Until(() => "2026-12-18 10:45:00".Equals(ServerScalar("select stop_date from sessions where id=" + global))));
+            // Each session's close is answered, not only the last one's.
+            Assert.True(TestSupport.Until(() => log.Split(new[] { "Session closed!" }, StringSplitOptions.None).Length == 3), log);
+        }
+
+        [Fact]
+        public void ARejectedRecordWaitsForTheNextUploadRound()
+        {
+            // A record of a session uploaded under an earlier sign-in, sent by the 5-minute round with no sign-in now.
+            db.create_session("Test session", "2026-12-18 10:00:00", "2", "");
+            db.add_RR_record("2026-12-18 10:00:01", "250", "2026-12-18 10:00:01", "300", "810", 74);
+            TestSupport.Scalar("update sessions set id_global=1, uploaded=1");
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            db.UploadOldSessions();
+
+            Assert.True(TestSupport.Until(() => log.Contains("Automatic uploading will be started again later.")), log);
+            TestSupport.Until(() => false, 1000); // a second more, in which the record is not sent again
+            Assert.Single(log.Split('\n'), line => line.StartsWith("Error during uploading record."));
+            Assert.Equal(0L, TestSupport.Scalar("select uploaded from records"));
         }
 
         [Fact]

@@ -61,10 +61,10 @@ namespace Ant_HR_App.Tests
             Click("buttonStop");
 
             Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d$", (string)TestSupport.Scalar("select stop_date from sessions where id_local=" + session));
-            Assert.Equal(3L, TestSupport.Scalar("select count(*) from records where id_signal=2 and id_session_local=" + session));
+            Assert.Equal(2L, TestSupport.Scalar("select count(*) from records where id_signal=2 and id_session_local=" + session));
             Assert.Equal("72", TestSupport.Scalar("select Value_double from records where id_signal=2 and id_session_local=" + session + " order by id desc"));
             Assert.Equal(2L, TestSupport.Scalar("select count(*) from records where id_signal=12 and id_session_local=" + session));
-            Assert.Equal(4, File.ReadAllLines(TestSupport.DataFile("_RR.txt")).Length);
+            Assert.Equal(3, File.ReadAllLines(TestSupport.DataFile("_RR.txt")).Length);
             Assert.Equal(3, File.ReadAllLines(TestSupport.DataFile("_CD.txt")).Length);
         }
 
