@@ -118,7 +118,7 @@ namespace Ant_HR_App
         /// with Missed_RR_Interval_Event.
         /// </summary>
         public int lost_packet = 0;
-        int prev_bell_trn = 0;
+        int prev_belt_turn = 0;
         bool first_footpod_packet = true;
         /// <summary>
         /// Step state: the first stride byte seen, the last stride byte (-1 until the first page-1
@@ -452,10 +452,9 @@ namespace Ant_HR_App
                                     chanID = response.getDeviceIDfromExt();
                                     Log = Log + "Chan ID(" + chanID.deviceNumber + "," + chanID.deviceTypeID + "," + chanID.transmissionTypeID + ") - ";
                                 }
-                                // 78 and 93 are 0x4E and 0x5D, the plain and extended broadcast
-                                // messages. Only these are decoded; acknowledged and burst data
-                                // are just logged.
-                                if ((response.responseID == 78) || (response.responseID == 93))
+                                // Only the plain and extended broadcast messages are decoded;
+                                // acknowledged and burst data are just logged.
+                                if ((msgId == ANT_ReferenceLibrary.ANTMessageID.BROADCAST_DATA_0x4E) || (msgId == ANT_ReferenceLibrary.ANTMessageID.EXT_BROADCAST_DATA_0x5D))
                                 {
                                     if (debug)
                                     {
@@ -501,7 +500,7 @@ namespace Ant_HR_App
                                             new_RR_peak = ((response.getDataPayload()[4] + (response.getDataPayload()[5] * 256)) * 1000.0) / 1024.0;
                                             curHR = response.getDataPayload()[7];
                                             
-                                            prev_bell_trn = belt_turn;
+                                            prev_belt_turn = belt_turn;
                                             // The 16-bit time rolls over after 64000 ms, so when
                                             // the new time is not larger than the old one, 64000
                                             // is added. Example: old 63500 and new 300 give 300 +
@@ -587,7 +586,7 @@ namespace Ant_HR_App
                                     }
                                     
                                 }
-                                else if ((response.responseID == 79) || (response.responseID == 94))
+                                else if ((msgId == ANT_ReferenceLibrary.ANTMessageID.ACKNOWLEDGED_DATA_0x4F) || (msgId == ANT_ReferenceLibrary.ANTMessageID.EXT_ACKNOWLEDGED_DATA_0x5E))
                                 {
                                     Log = Log + "Acked Rx:(" + response.antChannel.ToString() + "): ";
                                     
@@ -694,7 +693,7 @@ namespace Ant_HR_App
                                     chanID = response.getDeviceIDfromExt();
                                     LogFP = LogFP + "Chan ID(" + chanID.deviceNumber + "," + chanID.deviceTypeID + "," + chanID.transmissionTypeID + ") - ";
                                 }
-                                if ((response.responseID == 78) || (response.responseID == 93))
+                                if ((msgId == ANT_ReferenceLibrary.ANTMessageID.BROADCAST_DATA_0x4E) || (msgId == ANT_ReferenceLibrary.ANTMessageID.EXT_BROADCAST_DATA_0x5D))
                                 {
                                     if (debug)
                                     {
@@ -752,7 +751,7 @@ namespace Ant_HR_App
                                                        current_time.Subtract(start_time).Days * 86400);
                                             // Writes the cadence byte as an integer after the
                                             // elapsed seconds.
-                                            myFile_Cadence.WriteLine(curTime + ", " + (int)response.getDataPayload()[3]);
+                                            myFile_Cadence.WriteLine(curTime + ", " + response.getDataPayload()[3]);
                                         }
                                         if (Cadence_Detected_Event != null)
                                         {
@@ -761,7 +760,7 @@ namespace Ant_HR_App
                                     }
 
                                 }
-                                else if ((response.responseID == 79) || (response.responseID == 94))
+                                else if ((msgId == ANT_ReferenceLibrary.ANTMessageID.ACKNOWLEDGED_DATA_0x4F) || (msgId == ANT_ReferenceLibrary.ANTMessageID.EXT_ACKNOWLEDGED_DATA_0x5E))
                                 {
                                     LogFP = LogFP + "Acked Rx:(" + response.antChannel.ToString() + "): ";
 
