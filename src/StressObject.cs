@@ -56,7 +56,7 @@ namespace Ant_HR_App
                 global_time += (((double)RR_input) / 1000);
                 while (time_in_buffer > time_window)
                 {
-                    time_in_buffer -= (((double)rr_window[rear]) / 1000);
+                    time_in_buffer -= (rr_window[rear] / 1000);
                     rear = (rear + 1) % array_size;
                     if (!full)
                     {
@@ -65,9 +65,9 @@ namespace Ant_HR_App
                 }
                 if (previous > -1)
                 {
-                    rr_filtered_window[top] = rr_filtered_window[previous] + t_const * ((((double)rr_window[top])) - rr_filtered_window[previous]) * (((double)rr_window[top])/1000);
+                    rr_filtered_window[top] = rr_filtered_window[previous] + t_const * (rr_window[top] - rr_filtered_window[previous]) * (rr_window[top]/1000);
                     hrv_raw_window[top] = Math.Abs(rr_window[top] - rr_window[previous]);
-                    hrv_filtered_window[top] = hrv_filtered_window[previous] + t_const1 * (((double)hrv_raw_window[top]) - hrv_filtered_window[previous]) * (((double)rr_window[top])/1000);
+                    hrv_filtered_window[top] = hrv_filtered_window[previous] + t_const1 * (hrv_raw_window[top] - hrv_filtered_window[previous]) * (rr_window[top]/1000);
                 }
                 else
                 {
@@ -79,7 +79,7 @@ namespace Ant_HR_App
                 {
                     rr_avg[top_avg] = average_on_window(ref rr_filtered_window, top, rear,array_size);
                     hrv_avg[top_avg] = average_on_window(ref hrv_filtered_window, top, rear, array_size);
-                    time_in_base_line_buffer += (((double)rr_avg[top_avg]) / 1000);
+                    time_in_base_line_buffer += (rr_avg[top_avg] / 1000);
                     
                     if (first_2_min)
                     {
@@ -104,7 +104,7 @@ namespace Ant_HR_App
                         {
                             while (time_in_base_line_buffer > base_line_window)
                             {
-                                time_in_base_line_buffer -= (((double)rr_avg[rear_avg_base_line]) / 1000);
+                                time_in_base_line_buffer -= (rr_avg[rear_avg_base_line] / 1000);
                                 rear_avg_base_line = (rear_avg_base_line + 1) % stress_array_size;
                             }
 
@@ -120,8 +120,8 @@ namespace Ant_HR_App
                             }
                             else
                             {
-                                stress_history[top_stress] = Math.Cos(Math.Atan(a)) * (a * rr_avg[top_avg] + b - hrv_avg[top_avg]) * (((double)rr_avg[top_avg]) / 1000);
-                                stress_history_filt[top_stress] = Math.Cos(Math.Atan(a)) * (a * rr_avg[top_avg] + b - hrv_avg[top_avg]) * (((double)rr_avg[top_avg]) / 1000);
+                                stress_history[top_stress] = Math.Cos(Math.Atan(a)) * (a * rr_avg[top_avg] + b - hrv_avg[top_avg]) * (rr_avg[top_avg] / 1000);
+                                stress_history_filt[top_stress] = Math.Cos(Math.Atan(a)) * (a * rr_avg[top_avg] + b - hrv_avg[top_avg]) * (rr_avg[top_avg] / 1000);
 
                                 time_stress_history[top_stress] = t_input - 60;
                                 previous_stress = top_stress;
@@ -141,8 +141,8 @@ namespace Ant_HR_App
                         else if (base_line > 1)
                         {
 
-                            stress_history[top_stress] = stress_history[previous_stress] + Math.Cos(Math.Atan(a)) * (a * rr_avg[top_avg] + b - hrv_avg[top_avg]) * (((double)rr_avg[top_avg]) / 1000);
-                            stress_history_filt[top_stress] = Math.Cos(Math.Atan(a)) * (a * rr_avg[top_avg] + b - hrv_avg[top_avg]) * (((double)rr_avg[top_avg]) / 1000);
+                            stress_history[top_stress] = stress_history[previous_stress] + Math.Cos(Math.Atan(a)) * (a * rr_avg[top_avg] + b - hrv_avg[top_avg]) * (rr_avg[top_avg] / 1000);
+                            stress_history_filt[top_stress] = Math.Cos(Math.Atan(a)) * (a * rr_avg[top_avg] + b - hrv_avg[top_avg]) * (rr_avg[top_avg] / 1000);
 
                             time_stress_history[top_stress] = t_input - 60;
                             previous_stress = top_stress;
@@ -170,8 +170,8 @@ namespace Ant_HR_App
                     else
                     {
 
-                        stress_history[top_stress] = stress_history[previous_stress] + Math.Cos(Math.Atan(a)) * (a * rr_avg[top_avg] + b - hrv_avg[top_avg]) * (((double)rr_avg[top_avg]) / 1000);
-                        stress_history_filt[top_stress] = Math.Cos(Math.Atan(a)) * (a * rr_avg[top_avg] + b - hrv_avg[top_avg]) * (((double)rr_avg[top_avg]) / 1000);
+                        stress_history[top_stress] = stress_history[previous_stress] + Math.Cos(Math.Atan(a)) * (a * rr_avg[top_avg] + b - hrv_avg[top_avg]) * (rr_avg[top_avg] / 1000);
+                        stress_history_filt[top_stress] = Math.Cos(Math.Atan(a)) * (a * rr_avg[top_avg] + b - hrv_avg[top_avg]) * (rr_avg[top_avg] / 1000);
 
                         time_stress_history[top_stress] = t_input - 60;
                         previous_stress = top_stress;
