@@ -352,11 +352,9 @@ namespace Ant_HR_App
 
         private int AddSession(string name, string start_date, string experiment, string server, string subject, string note, int id_global, int uploaded)
         {
-            int IDOut = 0;
             string q = "insert into  sessions (name, start_date, experiment, server, subject, note, id_global, uploaded) values ('"
                         + EscapeSql(name) + "','" + EscapeSql(start_date) + "','" + EscapeSql(experiment) + "','" + EscapeSql(server) + "','" + EscapeSql(subject) + "','" + EscapeSql(note) + "'," + id_global + "," + uploaded + ")";
-            IDOut = ExecuteQuery(q);
-            return IDOut;
+            return ExecuteQuery(q);
         }
 
         private void UpdateGobalSessionId(int localID, int globalID)
@@ -379,11 +377,9 @@ namespace Ant_HR_App
 
         private int AddRecord(string TS_local, string ms_local, string TS_global, string ms_global, string Value_text, string Value_double, int id_session_local, int id_session_global, int uploaded, int id_signal)
         {
-            int IDOut = 0;
             string q = "insert into  records (TS_local, ms_local, TS_global, ms_global, Value_text, Value_double, id_session_local, id_session_global, uploaded, id_signal) values ('"
                         + EscapeSql(TS_local) + "','" + EscapeSql(ms_local) + "','" + EscapeSql(TS_global) + "','" + EscapeSql(ms_global) + "','" + EscapeSql(Value_text) + "','" + EscapeSql(Value_double) + "'," + id_session_local + "," + id_session_global + "," + uploaded + "," + id_signal + ")";
-            IDOut = ExecuteQuery(q);
-            return IDOut;
+            return ExecuteQuery(q);
         }
 
         public void CloseOldSessions()
@@ -470,10 +466,8 @@ namespace Ant_HR_App
 
         private int AddEvent( int IDsessLocal, int IDsessGlobal, string Desc, string TimeStmp, string Params, int uploaded)
         {
-            int IDOut = 0;
             string q = "insert into events (IDSess_local,IDSess_global, Description, Timestamp, Parameters, uploaded) values (" + IDsessLocal + "," + IDsessGlobal + ",'" + EscapeSql(Desc) + "','" + EscapeSql(TimeStmp) + "','" + EscapeSql(Params) + "'," + uploaded + ")";
-            IDOut = ExecuteQuery(q);
-            return IDOut;
+            return ExecuteQuery(q);
         }
 
         private void UpdateGlobalSessionForEvents(int id_local, int id_global)
@@ -806,10 +800,7 @@ namespace Ant_HR_App
             try
             {
                 file = System.IO.File.OpenText("srv.ini");
-                string line = null;
-
-                line = file.ReadLine();
-                serverAddress =  line;
+                serverAddress = file.ReadLine();
 
                 file.Close();
             }
@@ -825,15 +816,9 @@ namespace Ant_HR_App
             try
             {
                 file = System.IO.File.OpenText("config/database_connection.dat");
-                string line = null;
-
-                line = file.ReadLine();
-                username = line;
-
-                line = file.ReadLine();
-                password = line;
-
-                line = file.ReadLine();
+                username = file.ReadLine();
+                password = file.ReadLine();
+                string line = file.ReadLine();
 
                 file.Close();
 
